@@ -588,10 +588,10 @@ namespace Telerik.Events.Data
                 // the Created or Read state; in any other state the result is null.
                 if (self.CurrentState == Nolics.ORMapper.Base.OdbObjectStates.Created || self.CurrentState == Nolics.ORMapper.Base.OdbObjectStates.Read)
                 {
-                    string pr = ((Nolics.ORMapper.Base.IOdbView)this).Provider.Name;
+                    string providerName = ((Nolics.ORMapper.Base.IOdbView)this).Provider.Name;
                     // The content provider is looked up by the event's own ORM provider name, so
                     // both must be registered under the same name.
-                    return Telerik.Cms.Engine.ContentManager.Providers[pr].GetContent(ContentID);
+                    return Telerik.Cms.Engine.ContentManager.Providers[providerName].GetContent(ContentID);
                 }
                 return null;
             }
